@@ -1,0 +1,232 @@
+using CommunityToolkit.Maui.Views;
+using MimeTor.Helpers;
+using WiBle;
+
+namespace MimeTor.Pages;
+
+[QueryProperty(nameof(ItemId), nameof(ItemId))]
+public partial class PlayerScoresPage : ContentPage
+{
+
+
+    /// <summary>
+    /// Polls the dummy every five seconds while the page is shown. Each new hit result is saved as
+    /// a Scores row and a ScoreLog row, then shown in a score popup.
+    /// </summary>
+    private IDispatcherTimer timer;
+
+    FileMediaSource videofile;
+
+    
+    string videofilepath;
+    string playerfilename;
+
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        // The player is captured once here and used by every tick of this timer.
+        Player itemId = (Player)BindingContext;
+        timer = Dispatcher.CreateTimer();
+        timer.Interval = TimeSpan.FromSeconds(5.0);
+        timer.Tick += async delegate
+        {
+            if (!await MimeTor.Helpers.Statics.TimersEnabledGet())
+            {
+                return;
+            }
+            // TimersDelay sets a hold-off. Ticks before it return without polling, so re-enabling
+            // with "now + 2 s" skips at most the next two seconds.
+            if (DateTime.Now < MimeTor.Helpers.Statics.TimersDelay)
+            {
+                return;
+            }
+            BLE_Thread bLE = BLE_Thread.Instance();
+            int value = await bLE.Play_ID();
+            // Negative IDs are skipped. A result is saved only when the ID passes
+            // Play_LastID_CheckAndUpdate.
+            if (value >= 0 && await BLE.Play_LastID_CheckAndUpdate(value))
+            {
+                short[] PRet = await bLE.Play_LastResult();
+                if (PRet != null && PRet.Length != 0)
+                {
+                    short wrapvalue = PRet[0];
+                    short impactvalue = PRet[1];
+                    PopupResult result = new PopupResult
+                    {
+                        Impactscore = wrapvalue,
+                        Wrapupscore = impactvalue
+                    };
+                    Scores scores = new Scores();
+                    ScoreLog log = new ScoreLog();
+                    scores.studId = itemId.studId;
+                    scores.Wrapupscore = wrapvalue;
+                    scores.Impactscore = impactvalue;
+                    scores.Date = DateTime.Now;
+                    scores.Name = itemId.Name;
+                    // Coach is set only when the logged-in user's second flag is true. Otherwise
+                    // it keeps its default.
+                    if (LoginPage.User.Item2)
+                    {
+                        scores.Coach = LoginPage.User.Item1;
+                    }
+                    log.Data = PRet;
+                    log.Name = itemId.Name;
+                    await App.PlayerDB.SaveScoresAsync(scores);
+                    await App.PlayerDB.SaveLogAsync(log);
+
+                    await Navigation.PushModalAsync(new PopupScore(result));
+
+                }
+            }
+        };
+        timer.Start();
+    }
+
+    public string ItemId
+    {
+        set
+        {
+            LoadPlayer(value);
+        }
+    }
+
+    public PlayerScoresPage()
+	{
+		InitializeComponent();
+
+    }
+
+    void LoadPlayer(string itemId)
+    {
+        try
+        {
+            // A non-numeric ID throws here. The exception is caught and only logged.
+            int playernameid = Convert.ToInt32(itemId);
+            Player playername = (Player)BindingContext;
+
+            
+
+        }
+        catch (System.Exception exception)
+        {
+            System.Console.WriteLine("Failed to load player.");
+        }
+    }
+
+    void CaptureImage(object sender, EventArgs e)
+    {
+    }
+    async void RecordVideo(object sender, EventArgs e)
+    {
+        // Shared polling is switched off first, so a tick cannot save or show a result while the
+        // camera is open.
+        await MimeTor.Helpers.Statics.TimerEnabledSet(enable: false);
+        Player playername = (Player)BindingContext;
+        string unique = DateTime.Now.ToString("-yyyy-MM-dd-T-HH-mm-ss");
+        playerfilename = playername.Name + playername.studId.ToString() + unique + ".mp4";
+        string filename = FileSystem.Current.AppDataDirectory;
+        videofilepath = Path.Combine(filename, playerfilename);
+        timer.Stop();
+        BLE_Thread bLE = BLE_Thread.Instance();
+        int temp = await bLE.Play_ID();
+        // A negative ID means the dummy is not connected. Polling is turned back on with a
+        // two-second hold-off before returning.
+        if (temp < 0)
+        {
+            await DisplayAlert("Error", "Dummy not connected yet. Check power and retry", "OK");
+            Thread.MemoryBarrier();
+            await MimeTor.Helpers.Statics.TimerEnabledSet(enable: true);
+            MimeTor.Helpers.Statics.TimersDelay = DateTime.Now + TimeSpan.FromSeconds(2);
+            return;
+        }
+        if (MediaPicker.Default.IsCaptureSupported)
+        {
+            FileResult photo = await MediaPicker.Default.CaptureVideoAsync();
+            if (photo != null)
+            {
+                var localFilePath = System.IO.Path.Combine(FileSystem.AppDataDirectory, photo.FileName);
+
+                using Stream sourceStream = await photo.OpenReadAsync();
+                using FileStream localFileStream = File.OpenWrite(localFilePath);
+
+                await sourceStream.CopyToAsync(localFileStream);
+                btnrecordVideo.IsEnabled = true;
+                btnclose.IsEnabled = true;
+                btnhistory.IsEnabled = true;
+
+                // The stored result is read before its ID goes through the same check the timer
+                // uses. This keeps the ID in line with the result saved here.
+                short[] PRet = await bLE.Play_LastResult();
+                short wrapvalue = PRet[0];
+                short impactvalue = PRet[1];
+                await BLE.Play_LastID_CheckAndUpdate(await bLE.Play_ID());
+                Thread.MemoryBarrier();
+
+                Scores scores = new Scores();
+                scores.studId = playername.studId;
+                scores.Wrapupscore = wrapvalue;
+                scores.Impactscore = impactvalue;
+                scores.Date = (DateTime.Now);
+                scores.Name = playername.Name;
+                scores.Videofile = localFilePath;
+                scores.VideoName = photo.FileName;
+                if (LoginPage.User.Item2)
+                {
+                    scores.Coach = LoginPage.User.Item1;
+                }
+
+                ScoreLog log = new ScoreLog();
+                log.Data = PRet;
+                log.Coach = scores.Coach;
+                log.Name = scores.Name;
+
+                await App.PlayerDB.SaveScoresAsync(scores);
+                await App.PlayerDB.SaveLogAsync(log);
+
+                PopupResult returndata = new PopupResult
+                {
+                    ReturnData = videofile,
+                    Impactscore = wrapvalue,
+                    Wrapupscore = impactvalue,
+                };
+
+                await Navigation.PushModalAsync(new PopupScore(returndata));
+
+                Thread.MemoryBarrier();
+                await MimeTor.Helpers.Statics.TimerEnabledSet(enable: true);
+                MimeTor.Helpers.Statics.TimersDelay = DateTime.Now + TimeSpan.FromSeconds(2);
+            }
+        }
+    }
+    async void CloseImageView(object sender, EventArgs e)
+    {
+        // Stops polling before the page is popped, so no popup is pushed from a page that has
+        // closed.
+        timer.Stop();
+        await Navigation.PopAsync();
+    }
+    async void HistoryView(object sender, EventArgs e)
+    {
+        Player playername = (Player)BindingContext;
+
+        // If the player has no records, an alert is shown and this page is popped as well.
+        if ((await App.PlayerDB.GetScoresAsyncMore(playername.studId)).Count == 0)
+        {
+            await DisplayAlert("Error", "This Player doesn't have Any Records", "Ok");
+            await Navigation.PopAsync();
+            return;
+        }
+        else
+        {
+            await Navigation.PushAsync(new PlayerHistoryPage
+            {
+                BindingContext = playername,
+            });
+        }
+    }
+    async void OnDelete(object sender, EventArgs e)
+    {
+        var list_item = (Scores)((MenuItem)sender).CommandParameter;
+        await App.PlayerDB.DeleteScoresAsync(list_item);
+    }
+}
