@@ -21,11 +21,11 @@ internal static class Statics
         return ret;
     }
 
-    static public async Task TimerEnabledSet(bool v)
+    static public async Task TimerEnabledSet(bool enable)
     {
         await sem.WaitAsync();
         Thread.MemoryBarrier();
-        _TimersEnabled = v;
+        _TimersEnabled = enable;
         Thread.MemoryBarrier();
         sem.Release();
     }

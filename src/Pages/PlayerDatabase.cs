@@ -5,14 +5,10 @@ using System.Text;
 using System.IO;
 using System.Threading.Tasks;
 using SQLite;
-using MimeTor.Views;
 using static System.Net.Mime.MediaTypeNames;
 using Plugin.BLE.Abstractions.EventArgs;
-using static MimeTor.Pages.WiBle;
-using Plugin.BLE.Abstractions.Exceptions;
 using Plugin.BLE.Abstractions;
 using Plugin.BLE;
-using static Android.Renderscripts.Sampler;
 
 namespace MimeTor.Pages
 {

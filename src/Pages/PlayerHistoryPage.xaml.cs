@@ -1,16 +1,9 @@
 using System;
 using System.Linq;
 using System.IO;
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Views;
 using Microcharts;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
-using SkiaSharp;
-using SkiaSharp.Views.Maui;
-using SkiaSharp.Views.Maui.Controls;
-using SkiaSharp.Views.Maui.Controls.Compatibility;
-using MimeTor.Controllers;
 
 
 namespace MimeTor.Pages;

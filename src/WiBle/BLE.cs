@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Plugin.BLE;
 using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions;
-using Plugin.BLE.Abstractions.Extensions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Text;

@@ -1,4 +1,3 @@
-using Plugin.BLE.Abstractions.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,0 +1,7 @@
+namespace MimeTor
+{
+    public interface iLocalFileHelper
+    {
+        string GetLocalFilePath(string fileName);
+    }
+}
