@@ -1,0 +1,210 @@
+// Stand-in for the Android host (the platform under MAUI), which can't run here: it does the
+// host's part and no more. It hands the app a dispatcher with real timers, its data folder,
+// the device (an Android tablet), a camera, a share sheet and alerts, builds the app through
+// MauiProgram.CreateMauiApp() and opens its window. The window and each page as it appears get
+// a handler that draws nothing, as there is no screen.
+using System.Reflection;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.ApplicationModel.DataTransfer;
+using Microsoft.Maui.Controls.Internals;
+using Microsoft.Maui.Devices;
+using Microsoft.Maui.Dispatching;
+using Microsoft.Maui.Media;
+using MimeTor.Pages;
+
+namespace MauiHost;
+
+public static class Host
+{
+    // The answer to the alerts that follow: true for the accept button, false (at first) for cancel.
+    public static bool AlertAnswer { get; set; }
+
+    // Each alert shown, as "title: message".
+    public static List<string> Alerts { get; } = [];
+
+    // The last request handed to the share sheet.
+    public static ShareRequestBase? LastShare { get; private set; }
+
+    public static Window Start(string dataFolder)
+    {
+        Directory.CreateDirectory(dataFolder);
+        if (Environment.GetEnvironmentVariable("EXTERNAL_STORAGE") == null)
+            Environment.SetEnvironmentVariable("EXTERNAL_STORAGE", Path.Combine(dataFolder, "storage"));
+        DispatcherProvider.SetCurrent(new UiDispatcher());
+        SetCurrent(typeof(FileSystem), "SetCurrent", new AppFolders(dataFolder));
+        SetCurrent(typeof(DeviceInfo), "SetCurrent", new Tablet());
+        SetCurrent(typeof(MediaPicker), "SetDefault", new Camera());
+        SetCurrent(typeof(Share), "SetDefault", new ShareSheet());
+        DependencyService.Register<IFontNamedSizeService, FontSizes>();
+
+        var mauiApp = MauiProgram.CreateMauiApp();
+        var context = new MauiContext(new HostServices(mauiApp.Services));
+        var app = (Application)mauiApp.Services.GetRequiredService<IApplication>();
+        app.PageAppearing += (_, page) =>
+        {
+            if (page is ContentPage && page.Handler == null)
+                page.Handler = new NullHandler(context);
+        };
+        var window = (Window)((IApplication)app).CreateWindow(new ActivationState(context));
+        window.Handler = new NullHandler(context);
+        // On a device the alert manager subscribes once the window's page is drawn.
+        var alerts = typeof(Window).GetProperty("AlertManager", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(window)!;
+        alerts.GetType().GetMethod("Subscribe")!.Invoke(alerts, null);
+        ((IWindow)window).Created();
+        ((IWindow)window).Activated();
+        return window;
+    }
+
+    // The platform's services are set by the platform alone.
+    static void SetCurrent(Type service, string setter, object implementation) =>
+        service.GetMethod(setter, BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [implementation]);
+
+    static Task<bool> Alert(Page page, AlertArguments alert)
+    {
+        lock (Alerts) Alerts.Add($"{alert.Title}: {alert.Message}");
+        return Task.FromResult(alert.Accept != null && AlertAnswer);
+    }
+
+    class HostServices(IServiceProvider app) : IKeyedServiceProvider
+    {
+        public object? GetService(Type serviceType) => app.GetService(serviceType);
+
+        public object? GetKeyedService(Type serviceType, object? serviceKey) =>
+            "Microsoft.Maui.Controls.DisplayAlert".Equals(serviceKey) ? new Func<Page, AlertArguments, Task<bool>>(Alert) : null;
+
+        public object GetRequiredKeyedService(Type serviceType, object? serviceKey) =>
+            GetKeyedService(serviceType, serviceKey) ?? throw new InvalidOperationException($"no {serviceType} for {serviceKey}");
+    }
+
+    class NullHandler(IMauiContext context) : IViewHandler
+    {
+        public IMauiContext? MauiContext => context;
+        public object? PlatformView => null;
+        public IElement? VirtualView { get; private set; }
+        IView? IViewHandler.VirtualView => VirtualView as IView;
+        public bool HasContainer { get; set; }
+        public object? ContainerView => null;
+
+        public void SetMauiContext(IMauiContext mauiContext) { }
+        public void SetVirtualView(IElement view) => VirtualView = view;
+        public void UpdateValue(string property) { }
+        public void Invoke(string command, object? args = null) { }
+        public void DisconnectHandler() => VirtualView = null;
+        public Size GetDesiredSize(double widthConstraint, double heightConstraint) => Size.Zero;
+        public void PlatformArrange(Rect frame) { }
+    }
+
+    // The UI thread's part: actions run at once, timers tick at their interval.
+    class UiDispatcher : IDispatcherProvider, IDispatcher
+    {
+        public IDispatcher? GetForCurrentThread() => this;
+        public bool IsDispatchRequired => false;
+
+        public bool Dispatch(Action action)
+        {
+            action();
+            return true;
+        }
+
+        public bool DispatchDelayed(TimeSpan delay, Action action)
+        {
+            Task.Delay(delay).ContinueWith(_ => action());
+            return true;
+        }
+
+        public IDispatcherTimer CreateTimer() => new Timer();
+
+        class Timer : IDispatcherTimer
+        {
+            System.Threading.Timer? timer;
+            public TimeSpan Interval { get; set; }
+            public bool IsRepeating { get; set; } = true;
+            public bool IsRunning => timer != null;
+            public event EventHandler? Tick;
+
+            public void Start()
+            {
+                Stop();
+                timer = new(_ => OnTick(), null, Interval, IsRepeating ? Interval : Timeout.InfiniteTimeSpan);
+            }
+
+            public void Stop()
+            {
+                timer?.Dispose();
+                timer = null;
+            }
+
+            void OnTick()
+            {
+                if (!IsRepeating) Stop();
+                Tick?.Invoke(this, EventArgs.Empty);
+            }
+        }
+    }
+
+    class AppFolders(string dataFolder) : IFileSystem
+    {
+        public string AppDataDirectory => dataFolder;
+        public string CacheDirectory => Directory.CreateDirectory(Path.Combine(dataFolder, "cache")).FullName;
+        // The app package holds no files on this host.
+        public Task<Stream> OpenAppPackageFileAsync(string filename) => throw new FileNotFoundException(filename);
+        public Task<bool> AppPackageFileExistsAsync(string filename) => Task.FromResult(false);
+    }
+
+    class Tablet : IDeviceInfo
+    {
+        public string Model => "MauiHost";
+        public string Manufacturer => "MauiHost";
+        public string Name => Environment.MachineName;
+        public string VersionString => Environment.OSVersion.VersionString;
+        public Version Version => Environment.OSVersion.Version;
+        public DevicePlatform Platform => DevicePlatform.Android;
+        public DeviceIdiom Idiom => DeviceIdiom.Tablet;
+        public DeviceType DeviceType => DeviceType.Virtual;
+    }
+
+    // Records a blank placeholder video: there is no camera here.
+    class Camera : IMediaPicker
+    {
+        public bool IsCaptureSupported => true;
+
+        public Task<FileResult?> CaptureVideoAsync(MediaPickerOptions? options = null)
+        {
+            var path = Path.Combine(FileSystem.CacheDirectory, $"VID_{DateTime.Now:yyyyMMdd_HHmmssfff}.mp4");
+            File.WriteAllBytes(path, []);
+            return Task.FromResult<FileResult?>(new FileResult(path));
+        }
+
+        public Task<FileResult?> PickPhotoAsync(MediaPickerOptions? options = null) => throw new NotSupportedException();
+        public Task<List<FileResult>> PickPhotosAsync(MediaPickerOptions? options = null) => throw new NotSupportedException();
+        public Task<FileResult?> CapturePhotoAsync(MediaPickerOptions? options = null) => throw new NotSupportedException();
+        public Task<FileResult?> PickVideoAsync(MediaPickerOptions? options = null) => throw new NotSupportedException();
+        public Task<List<FileResult>> PickVideosAsync(MediaPickerOptions? options = null) => throw new NotSupportedException();
+    }
+
+    class ShareSheet : IShare
+    {
+        public Task RequestAsync(ShareTextRequest request) => Keep(request);
+        public Task RequestAsync(ShareFileRequest request) => Keep(request);
+        public Task RequestAsync(ShareMultipleFilesRequest request) => Keep(request);
+
+        static Task Keep(ShareRequestBase request)
+        {
+            LastShare = request;
+            return Task.CompletedTask;
+        }
+    }
+
+    public class FontSizes : IFontNamedSizeService
+    {
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+        {
+            NamedSize.Micro => 10,
+            NamedSize.Small or NamedSize.Caption => 12,
+            NamedSize.Medium or NamedSize.Body or NamedSize.Subtitle => 16,
+            NamedSize.Large => 20,
+            NamedSize.Title => 24,
+            _ => 14,
+        };
+    }
+}
