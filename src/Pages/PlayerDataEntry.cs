@@ -26,6 +26,7 @@ public partial class PlayerDataEntry : ContentPage
             {
                 if (!string.IsNullOrWhiteSpace(player.Name)) //Makes sure there is a name for the Player before saving
                 {
+                    player.Id = (await App.PlayerDB.GetPlayerAsyncStudID(player.studId)).Id;
                     await App.PlayerDB.UpdatePlayerAsync(player);
                 }
                 // Answering No skips this pop, so the form stays open for further editing.

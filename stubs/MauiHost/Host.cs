@@ -30,6 +30,8 @@ public static class Host
         Directory.CreateDirectory(dataFolder);
         if (Environment.GetEnvironmentVariable("EXTERNAL_STORAGE") == null)
             Environment.SetEnvironmentVariable("EXTERNAL_STORAGE", Path.Combine(dataFolder, "storage"));
+        // A new start is a new process: the timers of an app started before end with it.
+        UiDispatcher.StopAll();
         DispatcherProvider.SetCurrent(new UiDispatcher());
         SetCurrent(typeof(FileSystem), "SetCurrent", new AppFolders(dataFolder));
         SetCurrent(typeof(DeviceInfo), "SetCurrent", new Tablet());
@@ -112,7 +114,23 @@ public static class Host
             return true;
         }
 
-        public IDispatcherTimer CreateTimer() => new Timer();
+        static readonly List<Timer> timers = [];
+
+        public IDispatcherTimer CreateTimer()
+        {
+            var timer = new Timer();
+            lock (timers) timers.Add(timer);
+            return timer;
+        }
+
+        public static void StopAll()
+        {
+            lock (timers)
+            {
+                timers.ForEach(t => t.Stop());
+                timers.Clear();
+            }
+        }
 
         class Timer : IDispatcherTimer
         {
