@@ -39,6 +39,7 @@ namespace MimeTor.Pages
 
             BLEStatus.Clicked += async (sender, a) =>
             {
+                await Navigation.PushAsync(new SensCfg());
             };
 
             ToolbarItems.Add(AddPlayerBtn);
