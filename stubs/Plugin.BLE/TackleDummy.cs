@@ -8,10 +8,10 @@ namespace Plugin.BLE;
 
 public class TackleDummy : IDevice
 {
-    public static TackleDummy Current { get; } = new();
-
     static readonly Guid SensorService = Guid.Parse("91d33353-b234-478d-80ac-6859f7adbfa2");
     static readonly Guid PlayService = Guid.Parse("51f9d71a-10ee-46f3-9f40-f1d2acb8cd93");
+
+    public static TackleDummy Current { get; } = new();
 
     readonly object gate = new();
     bool poweredOn, connected;
