@@ -4,6 +4,8 @@
 // MauiProgram.CreateMauiApp() and opens its window. The window and each page as it appears get
 // a handler that draws nothing, as there is no screen.
 using System.Reflection;
+using System.Reflection.Emit;
+using System.Runtime.CompilerServices;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Controls.Internals;
@@ -181,16 +183,41 @@ public static class Host
         public DeviceType DeviceType => DeviceType.Virtual;
     }
 
-    // Records a blank placeholder video: there is no camera here.
+    // Records a blank placeholder video: there is no camera here. The portable FileResult can't
+    // open its file, so the video is a FileResult made at run time whose platform member opens it,
+    // as the device's does.
     class Camera : IMediaPicker
     {
+        static readonly Type RecordedVideo = MakeRecordedVideo();
+
         public bool IsCaptureSupported => true;
 
         public Task<FileResult?> CaptureVideoAsync(MediaPickerOptions? options = null)
         {
             var path = Path.Combine(FileSystem.CacheDirectory, $"VID_{DateTime.Now:yyyyMMdd_HHmmssfff}.mp4");
             File.WriteAllBytes(path, []);
-            return Task.FromResult<FileResult?>(new FileResult(path));
+            return Task.FromResult((FileResult?)Activator.CreateInstance(RecordedVideo, path));
+        }
+
+        public static Task<Stream> Open(FileBase file) => Task.FromResult<Stream>(File.OpenRead(file.FullPath));
+
+        static Type MakeRecordedVideo()
+        {
+            var assembly = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("MauiHost.Camera"), AssemblyBuilderAccess.Run);
+            foreach (var reached in new[] { "Microsoft.Maui.Essentials", "MauiHost" })
+                assembly.SetCustomAttribute(new(typeof(IgnoresAccessChecksToAttribute).GetConstructor([typeof(string)])!, [reached]));
+            var type = assembly.DefineDynamicModule("Camera").DefineType("RecordedVideo", TypeAttributes.Public, typeof(FileResult));
+            var ctor = type.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, [typeof(string)]).GetILGenerator();
+            ctor.Emit(OpCodes.Ldarg_0);
+            ctor.Emit(OpCodes.Ldarg_1);
+            ctor.Emit(OpCodes.Call, typeof(FileResult).GetConstructor([typeof(string)])!);
+            ctor.Emit(OpCodes.Ret);
+            var open = type.DefineMethod("PlatformOpenReadAsync", MethodAttributes.Assembly | MethodAttributes.Virtual | MethodAttributes.HideBySig,
+                typeof(Task<Stream>), Type.EmptyTypes).GetILGenerator();
+            open.Emit(OpCodes.Ldarg_0);
+            open.Emit(OpCodes.Call, typeof(Camera).GetMethod(nameof(Open))!);
+            open.Emit(OpCodes.Ret);
+            return type.CreateType();
         }
 
         public Task<FileResult?> PickPhotoAsync(MediaPickerOptions? options = null) => throw new NotSupportedException();
