@@ -49,12 +49,12 @@ public partial class PlayerScoresPage : ContentPage
                 short[] PRet = await bLE.Play_LastResult();
                 if (PRet != null && PRet.Length != 0)
                 {
-                    short wrapvalue = PRet[0];
-                    short impactvalue = PRet[1];
+                    short wrapvalue = PRet[1];
+                    short impactvalue = PRet[0];
                     PopupResult result = new PopupResult
                     {
-                        Impactscore = wrapvalue,
-                        Wrapupscore = impactvalue
+                        Impactscore = impactvalue,
+                        Wrapupscore = wrapvalue
                     };
                     Scores scores = new Scores();
                     ScoreLog log = new ScoreLog();
@@ -137,6 +137,7 @@ public partial class PlayerScoresPage : ContentPage
             Thread.MemoryBarrier();
             await MimeTor.Helpers.Statics.TimerEnabledSet(enable: true);
             MimeTor.Helpers.Statics.TimersDelay = DateTime.Now + TimeSpan.FromSeconds(2);
+            timer.Start();
             return;
         }
         if (MediaPicker.Default.IsCaptureSupported)
@@ -157,8 +158,8 @@ public partial class PlayerScoresPage : ContentPage
                 // The stored result is read before its ID goes through the same check the timer
                 // uses. This keeps the ID in line with the result saved here.
                 short[] PRet = await bLE.Play_LastResult();
-                short wrapvalue = PRet[0];
-                short impactvalue = PRet[1];
+                short wrapvalue = PRet[1];
+                short impactvalue = PRet[0];
                 await BLE.Play_LastID_CheckAndUpdate(await bLE.Play_ID());
                 Thread.MemoryBarrier();
 
@@ -186,8 +187,8 @@ public partial class PlayerScoresPage : ContentPage
                 PopupResult returndata = new PopupResult
                 {
                     ReturnData = videofile,
-                    Impactscore = wrapvalue,
-                    Wrapupscore = impactvalue,
+                    Impactscore = impactvalue,
+                    Wrapupscore = wrapvalue,
                 };
 
                 await Navigation.PushModalAsync(new PopupScore(returndata));
