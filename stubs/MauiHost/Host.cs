@@ -3,6 +3,7 @@
 // the device (an Android tablet), a camera, a share sheet and alerts, builds the app through
 // MauiProgram.CreateMauiApp() and opens its window. The window and each page as it appears get
 // a handler that draws nothing, as there is no screen.
+using System.Collections.Concurrent;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
@@ -27,6 +28,25 @@ public static class Host
     // The last request handed to the share sheet.
     public static ShareRequestBase? LastShare { get; private set; }
 
+    static readonly UiDispatcher ui = new();
+
+    // Runs the body on the app's UI thread, where a user's taps and the app's own code run.
+    public static Task Run(Func<Task> body)
+    {
+        var done = new TaskCompletionSource();
+        ui.Post(async _ =>
+        {
+            try
+            {
+                await body();
+                done.SetResult();
+            }
+            catch (Exception e) { done.SetException(e); }
+        }, null);
+        return done.Task;
+    }
+
+    // Starts the app; called on the UI thread (Run).
     public static Window Start(string dataFolder)
     {
         Directory.CreateDirectory(dataFolder);
@@ -34,7 +54,7 @@ public static class Host
             Environment.SetEnvironmentVariable("EXTERNAL_STORAGE", Path.Combine(dataFolder, "storage"));
         // A new start is a new process: the timers of an app started before end with it.
         UiDispatcher.StopAll();
-        DispatcherProvider.SetCurrent(new UiDispatcher());
+        DispatcherProvider.SetCurrent(ui);
         SetCurrent(typeof(FileSystem), "SetCurrent", new AppFolders(dataFolder));
         SetCurrent(typeof(DeviceInfo), "SetCurrent", new Tablet());
         SetCurrent(typeof(MediaPicker), "SetDefault", new Camera());
@@ -98,29 +118,44 @@ public static class Host
         public void PlatformArrange(Rect frame) { }
     }
 
-    // The UI thread's part: actions run at once, timers tick at their interval.
-    class UiDispatcher : IDispatcherProvider, IDispatcher
+    // The UI thread: one thread runs what is posted to it in turn; timers tick there at their interval.
+    class UiDispatcher : SynchronizationContext, IDispatcherProvider, IDispatcher
     {
+        static readonly List<Timer> timers = [];
+        readonly BlockingCollection<(SendOrPostCallback, object?)> work = [];
+        readonly Thread thread;
+
+        public UiDispatcher()
+        {
+            thread = new(() =>
+            {
+                SetSynchronizationContext(this);
+                foreach (var (callback, state) in work.GetConsumingEnumerable()) callback(state);
+            }) { IsBackground = true, Name = "UI" };
+            thread.Start();
+        }
+
+        public override void Post(SendOrPostCallback callback, object? state) => work.Add((callback, state));
+        public override SynchronizationContext CreateCopy() => this;
+
         public IDispatcher? GetForCurrentThread() => this;
-        public bool IsDispatchRequired => false;
+        public bool IsDispatchRequired => Thread.CurrentThread != thread;
 
         public bool Dispatch(Action action)
         {
-            action();
+            Post(_ => action(), null);
             return true;
         }
 
         public bool DispatchDelayed(TimeSpan delay, Action action)
         {
-            Task.Delay(delay).ContinueWith(_ => action());
+            Task.Delay(delay).ContinueWith(_ => Dispatch(action));
             return true;
         }
 
-        static readonly List<Timer> timers = [];
-
         public IDispatcherTimer CreateTimer()
         {
-            var timer = new Timer();
+            var timer = new Timer(this);
             lock (timers) timers.Add(timer);
             return timer;
         }
@@ -134,7 +169,7 @@ public static class Host
             }
         }
 
-        class Timer : IDispatcherTimer
+        class Timer(UiDispatcher ui) : IDispatcherTimer
         {
             System.Threading.Timer? timer;
             public TimeSpan Interval { get; set; }
@@ -145,7 +180,7 @@ public static class Host
             public void Start()
             {
                 Stop();
-                timer = new(_ => OnTick(), null, Interval, IsRepeating ? Interval : Timeout.InfiniteTimeSpan);
+                timer = new(_ => ui.Dispatch(OnTick), null, Interval, IsRepeating ? Interval : Timeout.InfiniteTimeSpan);
             }
 
             public void Stop()
@@ -156,6 +191,7 @@ public static class Host
 
             void OnTick()
             {
+                if (!IsRunning) return;
                 if (!IsRepeating) Stop();
                 Tick?.Invoke(this, EventArgs.Empty);
             }

@@ -4,8 +4,12 @@ using MauiHost;
 
 var dataFolder = args.Length > 0 ? args[0]
     : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "MimeTor");
-var window = Host.Start(dataFolder);
-var page = window.Page is NavigationPage navigation ? navigation.CurrentPage : window.Page!;
-Console.WriteLine(page.GetType().Name);
-foreach (var text in page.GetVisualTreeDescendants().OfType<IText>())
-    Console.WriteLine($"  {text.GetType().Name}: {text.Text}");
+await Host.Run(async () =>
+{
+    var window = Host.Start(dataFolder);
+    await Task.Yield();
+    var page = window.Page is NavigationPage navigation ? navigation.CurrentPage : window.Page!;
+    Console.WriteLine(page.GetType().Name);
+    foreach (var text in page.GetVisualTreeDescendants().OfType<IText>())
+        Console.WriteLine($"  {text.GetType().Name}: {text.Text}");
+});
