@@ -25,13 +25,6 @@ public class DummyTests
         await Shown(() => BLE_Thread.Instance().Play_ID().Result < 0);
     }
 
-    static async Task<PlayerScoresPage> ScoresPage(Window window, Player player)
-    {
-        var list = await WithPlayers(window, player);
-        list.FindByName<ListView>("PlayerListView").SelectedItem = Listed(list)[0];
-        return await Shown<PlayerScoresPage>(window);
-    }
-
     static string Log() => Path.Combine(
         Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsoluteFile.Path,
         "ScoresLog.txt");
@@ -40,7 +33,7 @@ public class DummyTests
         (popup.FindByName<Label>("impactvalue1").Text, popup.FindByName<Label>("wrapvalue1").Text);
 
     [Fact]
-    public async Task StatusShowsWhetherTheDummyIsConnected()
+    public Task StatusShowsWhetherTheDummyIsConnected() => Host.Run(async () =>
     {
         await DummyOn();
         var list = await Login(Start(), "Coach");
@@ -52,10 +45,10 @@ public class DummyTests
 
         await DummyOn();
         await Shown(() => status.Text == "Connected");
-    }
+    });
 
     [Fact]
-    public async Task HitOnTheListPageIsLoggedAndShownOnce()
+    public Task HitOnTheListPageIsLoggedAndShownOnce() => Host.Run(async () =>
     {
         await DummyOn();
         var window = Start();
@@ -70,10 +63,10 @@ public class DummyTests
         await Shown<PlayerListPage>(window);
         await Task.Delay(6000);
         Assert.IsType<PlayerListPage>(Top(window));
-    }
+    });
 
     [Fact]
-    public async Task HitOnTheScoresPageIsSavedForThePlayerWithTheCoach()
+    public Task HitOnTheScoresPageIsSavedForThePlayerWithTheCoach() => Host.Run(async () =>
     {
         await DummyOn();
         var window = Start();
@@ -85,10 +78,10 @@ public class DummyTests
         Assert.Equal(("90", "40"), Shows(popup));
         var row = Assert.Single(await Pages.App.PlayerDB.GetScoresAsyncMore(9));
         Assert.Equal(("Brown", "Coach", 90, 40), (row.Name, row.Coach, row.Impactscore, row.Wrapupscore));
-    }
+    });
 
     [Fact]
-    public async Task RecordVideoWithTheDummyOffAlertsAndPollingResumes()
+    public Task RecordVideoWithTheDummyOffAlertsAndPollingResumes() => Host.Run(async () =>
     {
         await DummyOn();
         var window = Start();
@@ -102,10 +95,10 @@ public class DummyTests
         await DummyOn();
         Dummy.Hit(70, 71);
         Assert.Equal(("70", "71"), Shows(await Shown<PopupScore>(window)));
-    }
+    });
 
     [Fact]
-    public async Task RecordVideoSavesTheCameraFileWithTheScores()
+    public Task RecordVideoSavesTheCameraFileWithTheScores() => Host.Run(async () =>
     {
         await DummyOn();
         var window = Start();
@@ -121,10 +114,10 @@ public class DummyTests
         Assert.Equal((66, 77), (row.Impactscore, row.Wrapupscore));
         Assert.Equal(Path.Combine(FileSystem.AppDataDirectory, row.VideoName!), row.Videofile);
         Assert.True(File.Exists(row.Videofile));
-    }
+    });
 
     [Fact]
-    public async Task SensorCheckShowsEachReadingLessItsBaseline()
+    public Task SensorCheckShowsEachReadingLessItsBaseline() => Host.Run(async () =>
     {
         await DummyOn();
         var window = Start();
@@ -143,7 +136,7 @@ public class DummyTests
         Assert.Equal("20\t,\t450\t F T", labels[0].Text);
         Assert.Equal(["20", "-10", "1", "-1", "-30", "-130"], labels.Select(l => l.Text.Split('\t')[0]));
         Assert.Equal([true, false, true, false, false, false], labels.Select(l => l.TextColor == Colors.Green));
-    }
+    });
 }
 
 public class ByteRuleTests
@@ -161,7 +154,7 @@ public class ByteRuleTests
     }
 
     [Fact]
-    public async Task EachNewPlayIdIsReportedOnce()
+    public Task EachNewPlayIdIsReportedOnce() => Host.Run(async () =>
     {
         await DummyTests.DummyOn();
         int current = await BLE_Thread.Instance().Play_ID();
@@ -169,5 +162,5 @@ public class ByteRuleTests
         Assert.True(await BLE.Play_LastID_CheckAndUpdate(current + 1));
         Assert.False(await BLE.Play_LastID_CheckAndUpdate(current + 1));
         Assert.True(await BLE.Play_LastID_CheckAndUpdate(current));
-    }
+    });
 }

@@ -8,24 +8,24 @@ namespace MimeTor.Tests;
 public class PlayerTests
 {
     [Fact]
-    public async Task StartShowsLoginAndCreatesTheDatabase()
+    public Task StartShowsLoginAndCreatesTheDatabase() => Host.Run(async () =>
     {
         var folder = Directory.CreateTempSubdirectory().FullName;
         var window = Host.Start(folder);
 
         await Shown<LoginPage>(window);
         Assert.True(File.Exists(Path.Combine(folder, "players.db3")));
-    }
+    });
 
     [Fact]
-    public async Task LoginWithANameOpensThePlayerList()
+    public Task LoginWithANameOpensThePlayerList() => Host.Run(async () =>
     {
         await Login(Start(), "Coach Carter");
         Assert.Equal(("Coach Carter", true), LoginPage.User);
 
         await Login(Start(), " ");
         Assert.False(LoginPage.User.Item2);
-    }
+    });
 
     static async Task<PlayerDataEntry> Entry(Window window, PlayerListPage list, string number, string name)
     {
@@ -40,7 +40,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public async Task AddPlayerSavesANewNumberAndAsksBeforeOverwriting()
+    public Task AddPlayerSavesANewNumberAndAsksBeforeOverwriting() => Host.Run(async () =>
     {
         var window = Start();
         var list = await Login(window, "Coach");
@@ -63,10 +63,10 @@ public class PlayerTests
         await Shown<PlayerListPage>(window);
         var players = await Pages.App.PlayerDB.GetPlayerAsync();
         Assert.Equal("Jones", Assert.Single(players).Name);
-    }
+    });
 
     [Fact]
-    public async Task EditPlayerSavesTheRow()
+    public Task EditPlayerSavesTheRow() => Host.Run(async () =>
     {
         var window = Start();
         var list = await WithPlayers(window, new Player { studId = 7, Name = "Smith" });
@@ -79,10 +79,10 @@ public class PlayerTests
         await Shown<PlayerListPage>(window);
         Assert.Equal("Smyth", (await Pages.App.PlayerDB.GetPlayerAsyncStudID(7)).Name);
         await Shown(() => Listed(list)[0].Name == "Smyth");
-    }
+    });
 
     [Fact]
-    public async Task DeletePlayerRemovesThePlayerAndScoresOnlyOnYes()
+    public Task DeletePlayerRemovesThePlayerAndScoresOnlyOnYes() => Host.Run(async () =>
     {
         var window = Start();
         var list = await WithPlayers(window, new Player { studId = 7, Name = "Smith" }, new Player { studId = 8, Name = "Jones" });
@@ -100,10 +100,10 @@ public class PlayerTests
         await Shown(() => Listed(list).Count == 1);
         Assert.Equal(8, Assert.Single(await Pages.App.PlayerDB.GetPlayerAsync()).studId);
         Assert.Equal(8, Assert.Single(await Pages.App.PlayerDB.GetScoresAsync()).studId);
-    }
+    });
 
     [Fact]
-    public async Task SearchListsPlayersWhoseLastNameStartsWithTheText()
+    public Task SearchListsPlayersWhoseLastNameStartsWithTheText() => Host.Run(async () =>
     {
         var window = Start();
         var list = await WithPlayers(window, new Player { studId = 1, Name = "Smith" }, new Player { studId = 2, Name = "Smyth" }, new Player { studId = 3, Name = "Osmond" });
@@ -112,5 +112,5 @@ public class PlayerTests
 
         await Shown(() => Listed(list).Count == 2);
         Assert.All(Listed(list), p => Assert.StartsWith("Sm", p.Name));
-    }
+    });
 }

@@ -66,4 +66,12 @@ static class Ui
         await Shown(() => Listed(list).Count == players.Length);
         return list;
     }
+
+    // Selecting the player's row opens the player's scores page.
+    public static async Task<PlayerScoresPage> ScoresPage(Window window, Player player)
+    {
+        var list = await WithPlayers(window, player);
+        list.FindByName<ListView>("PlayerListView").SelectedItem = Listed(list)[0];
+        return await Shown<PlayerScoresPage>(window);
+    }
 }
