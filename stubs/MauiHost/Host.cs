@@ -1,5 +1,5 @@
 // Stand-in for the Android host (the platform under MAUI), which can't run here: it does the
-// host's part and no more. It hands the app a dispatcher with real timers, its data folder,
+// host's part and no more. It hands the app a UI thread with real timers, its data folder,
 // the device (an Android tablet), a camera, a share sheet and alerts, builds the app through
 // MauiProgram.CreateMauiApp() and opens its window. The window and each page as it appears get
 // a handler that draws nothing, as there is no screen.
