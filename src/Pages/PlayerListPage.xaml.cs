@@ -145,6 +145,12 @@ namespace MimeTor.Pages
 
         }
 
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            timer?.Stop();
+        }
+
         async void OnSelectionChanged(object sender, SelectedItemChangedEventArgs e)
         {
             if (e.SelectedItem != null)

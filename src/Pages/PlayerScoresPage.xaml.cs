@@ -82,6 +82,12 @@ public partial class PlayerScoresPage : ContentPage
         timer.Start();
     }
 
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+        timer?.Stop();
+    }
+
     public string ItemId
     {
         set

@@ -81,6 +81,33 @@ public class DummyTests
     });
 
     [Fact]
+    public Task HitAfterLeavingAPlayerIsSavedForTheNextOneOnly() => Host.Run(async () =>
+    {
+        await DummyOn();
+        var window = Start();
+        var list = await WithPlayers(window, new Player { studId = 21, Name = "Adams" }, new Player { studId = 34, Name = "Baker" });
+        var rows = list.FindByName<ListView>("PlayerListView");
+        rows.SelectedItem = Listed(list).Single(p => p.studId == 21);
+        var page = await Shown<PlayerScoresPage>(window);
+        for (int i = 0; i < 2; i++)
+        {
+            Dummy.Hit(60, 61);
+            Button(await Shown<PopupScore>(window), "Close").SendClicked();
+            await Shown<PlayerScoresPage>(window);
+        }
+        Button(page, "Close").SendClicked();
+        await Shown<PlayerListPage>(window);
+        rows.SelectedItem = Listed(list).Single(p => p.studId == 34);
+        await Shown<PlayerScoresPage>(window);
+
+        Dummy.Hit(62, 63);
+
+        await Shown<PopupScore>(window);
+        Assert.Equal(62, Assert.Single(await Pages.App.PlayerDB.GetScoresAsyncMore(34)).Impactscore);
+        Assert.Equal(2, (await Pages.App.PlayerDB.GetScoresAsyncMore(21)).Count);
+    });
+
+    [Fact]
     public Task RecordVideoWithTheDummyOffAlertsAndPollingResumes() => Host.Run(async () =>
     {
         await DummyOn();

@@ -27,6 +27,22 @@ public class PlayerTests
         Assert.False(LoginPage.User.Item2);
     });
 
+    [Fact]
+    public Task HitAfterLoggingInAgainIsShownOnTheNewList() => Host.Run(async () =>
+    {
+        await DummyTests.DummyOn();
+        var window = Start();
+        var list = await Login(window, "Coach");
+        // The first list's timer would tick before the new one's.
+        await Task.Delay(2500);
+        await list.Navigation.PopAsync();
+        await Login(window, "Other coach");
+
+        Plugin.BLE.TackleDummy.Current.Hit(75, 76);
+
+        await Shown<PopupScore>(window);
+    });
+
     static async Task<PlayerDataEntry> Entry(Window window, PlayerListPage list, string number, string name)
     {
         Click(list, "Add Player");
