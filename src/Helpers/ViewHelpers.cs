@@ -11,16 +11,16 @@ namespace MimeTor.Helpers
         public static Rect GetAbsoluteBounds(this View element)
         {
             Element looper = element;
-            var absoluteX = element.X + element.Margin.Top;
-            var absoluteY = element.Y + element.Margin.Left;
+            var absoluteX = element.X + element.Margin.Left;
+            var absoluteY = element.Y + element.Margin.Top;
 
             while (looper.Parent != null)
             {
                 looper = looper.Parent;
                 if (looper is View parentElement)
                 {
-                    absoluteX += parentElement.X + parentElement.Margin.Top;
-                    absoluteY += parentElement.Y + parentElement.Margin.Left;
+                    absoluteX += parentElement.X + parentElement.Margin.Left;
+                    absoluteY += parentElement.Y + parentElement.Margin.Top;
                 }
             }
 
