@@ -47,7 +47,7 @@ public partial class PlayerScoresPage : ContentPage
             if (value >= 0 && await BLE.Play_LastID_CheckAndUpdate(value))
             {
                 short[] PRet = await bLE.Play_LastResult();
-                if (PRet != null && PRet.Length != 0)
+                if (PRet != null && PRet.Length >= 2)
                 {
                     short wrapvalue = PRet[1];
                     short impactvalue = PRet[0];
@@ -164,6 +164,14 @@ public partial class PlayerScoresPage : ContentPage
                 // The stored result is read before its ID goes through the same check the timer
                 // uses. This keeps the ID in line with the result saved here.
                 short[] PRet = await bLE.Play_LastResult();
+                // A result without both scores is dropped, as the timer drops it, and polling
+                // resumes.
+                if (PRet == null || PRet.Length < 2)
+                {
+                    await MimeTor.Helpers.Statics.TimerEnabledSet(enable: true);
+                    timer.Start();
+                    return;
+                }
                 short wrapvalue = PRet[1];
                 short impactvalue = PRet[0];
                 await BLE.Play_LastID_CheckAndUpdate(await bLE.Play_ID());
@@ -203,6 +211,13 @@ public partial class PlayerScoresPage : ContentPage
                 await MimeTor.Helpers.Statics.TimerEnabledSet(enable: true);
                 MimeTor.Helpers.Statics.TimersDelay = DateTime.Now + TimeSpan.FromSeconds(2);
             }
+        }
+        // With no video (the camera cancelled or missing) polling resumes here; after a saved one
+        // it resumes above, and the page's timer starts again when the score popup closes.
+        if (!await MimeTor.Helpers.Statics.TimersEnabledGet())
+        {
+            await MimeTor.Helpers.Statics.TimerEnabledSet(enable: true);
+            timer.Start();
         }
     }
     async void CloseImageView(object sender, EventArgs e)

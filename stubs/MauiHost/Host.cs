@@ -25,6 +25,9 @@ public static class Host
     // Each alert shown, as "title: message".
     public static List<string> Alerts { get; } = [];
 
+    // The camera's answer: a recorded video, or none while this is set, as when the user cancels.
+    public static bool CameraCancels { get; set; }
+
     // The last request handed to the share sheet.
     public static ShareRequestBase? LastShare { get; private set; }
 
@@ -230,6 +233,7 @@ public static class Host
 
         public Task<FileResult?> CaptureVideoAsync(MediaPickerOptions? options = null)
         {
+            if (CameraCancels) return Task.FromResult<FileResult?>(null);
             var path = Path.Combine(FileSystem.CacheDirectory, $"VID_{DateTime.Now:yyyyMMdd_HHmmssfff}.mp4");
             File.WriteAllBytes(path, []);
             return Task.FromResult((FileResult?)Activator.CreateInstance(RecordedVideo, path));

@@ -125,6 +125,23 @@ public class DummyTests
     });
 
     [Fact]
+    public Task RecordVideoCancelledLetsPollingResume() => Host.Run(async () =>
+    {
+        await DummyOn();
+        var window = Start();
+        var page = await ScoresPage(window, new Player { studId = 3, Name = "Black" });
+        Host.CameraCancels = true;
+        try
+        {
+            Button(page, "Start Recording").SendClicked();
+
+            Dummy.Hit(55, 56);
+            Assert.Equal(("55", "56"), Shows(await Shown<PopupScore>(window)));
+        }
+        finally { Host.CameraCancels = false; }
+    });
+
+    [Fact]
     public Task RecordVideoSavesTheCameraFileWithTheScores() => Host.Run(async () =>
     {
         await DummyOn();
