@@ -264,9 +264,9 @@ namespace WiBle
         public override async Task<int> Play_ID()
         {
             
-			// A blocking Wait is used here, and the lock is released only after the read
-			// completes.
-			sem.Wait();
+			// The lock is released only after the read completes; it is awaited, so the caller's
+			// thread is not blocked while an earlier read holds it.
+			await sem.WaitAsync();
 			byte[] result = new byte[1] { 1 };
             try
 			{
@@ -283,7 +283,7 @@ namespace WiBle
 		public override async Task<Int16[]> Play_LastResult() 
         {
 			Int16[] ss = null;
-			sem.Wait();
+			await sem.WaitAsync();
 			try
 			{
 				(byte[], int) R = await CH_PlayID.ReadAsync();          // this returns an array of bytes!!!!!!!!!!!

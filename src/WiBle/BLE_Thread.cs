@@ -64,6 +64,7 @@ namespace WiBle
     public class BLE_Thread : BLE
     {
         static private BLE_Thread B = null;
+        static private readonly object BLock = new object();
         private BLE_Thread()
         {
             // The polling loop starts as soon as the single instance exists, and it keeps running
@@ -72,11 +73,14 @@ namespace WiBle
         }
         public static BLE_Thread Instance()
         {
-            // This check has no lock, so two threads calling at the same moment could each build
-            // an instance and start a polling loop.
-            if (B == null)
-                B = new BLE_Thread();
-            return B;
+            // The lock makes the polling loop's own call wait until the first instance is stored,
+            // so only one instance and one polling loop are ever made.
+            lock (BLock)
+            {
+                if (B == null)
+                    B = new BLE_Thread();
+                return B;
+            }
         }
         public static bool BLEInit()
         {
@@ -303,7 +307,7 @@ namespace WiBle
             Int16[] data = await MSensData();
             // A repeated leading value means the device has no new record, so reading stops there.
             // Each record needs at least 7 shorts (14 bytes).
-            while(last!=data[0])
+            while(buff.Count==0 || last!=data[0])
             {
                 last = data[0];
                 for(int i=1;i<=6;i++)
