@@ -107,15 +107,15 @@ namespace MimeTor.Pages
         {
             return database.Table<Scores>().Where(i => i.studId == id).ToArrayAsync();
         }
-        public Task<int> GetScoresAsyncAverageImpact()
+        public Task<double> GetScoresAsyncAverageImpact()
         {
-            // AVG over an empty table is NULL, and the result is read as an int, so a fractional
-            // average such as 7.5 does not come back whole.
-            return database.ExecuteScalarAsync<int>("SELECT AVG(Impactscore) FROM Scores");
+            // AVG over an empty table is NULL, which reads as 0; a fractional average such as 7.5
+            // is kept.
+            return database.ExecuteScalarAsync<double>("SELECT AVG(Impactscore) FROM Scores");
         }
-        public Task<int> GetScoresAsyncAverageWrapup()
+        public Task<double> GetScoresAsyncAverageWrapup()
         {
-            return database.ExecuteScalarAsync<int>("SELECT AVG(Wrapupscore) FROM Scores");
+            return database.ExecuteScalarAsync<double>("SELECT AVG(Wrapupscore) FROM Scores");
         }
         public Task<Scores> GetScoresAsync(int id)
         {

@@ -125,5 +125,6 @@ public partial class PlayerHistoryPage : ContentPage
     {
         Scores bt = (Scores)((MenuItem)sender).CommandParameter;
         await App.PlayerDB.DeleteScoresAsync(bt);
+        playerListView.ItemsSource = await App.PlayerDB.GetScoresAsyncMore(bt.studId);
     }
 }
