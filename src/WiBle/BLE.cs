@@ -48,21 +48,21 @@ namespace WiBle
 		private const string PLAYRETCHAR = "38fa703b-11df-4bb2-add6-120680df7c41";
 
 		// These need to match whatever the firmware is exposing
-		Guid UID_SensorService = Guid.Parse("91d33353-b234-478d-80ac-6859f7adbfa2");
+		Guid UID_SensorService = Guid.Parse(SENSSVC);
 
-		Guid UID_PlayService = Guid.Parse("51f9d71a-10ee-46f3-9f40-f1d2acb8cd93");
+		Guid UID_PlayService = Guid.Parse(PLAYSVC);
 
-		Guid UID_SensorPressureChar = Guid.Parse("5ae9302d-bd6a-4d1c-83ce-5902301258e4");
+		Guid UID_SensorPressureChar = Guid.Parse(SENSPRESSURECHAR);
 
-		Guid UID_SensorDataChar = Guid.Parse("690526ac-d38a-44f6-8855-1c3aba31d76b");
+		Guid UID_SensorDataChar = Guid.Parse(SENSDATACHAR);
 
-		Guid UID_SensorDataCountChar = Guid.Parse("247269d3-ae01-4caf-afe6-d0624d73d4e6");
+		Guid UID_SensorDataCountChar = Guid.Parse(SENSDATACOUNTCHAR);
 
-		Guid UID_PlayStartChar = Guid.Parse("84efa242-4309-4e9c-a13a-6a2b1afb9891");
+		Guid UID_PlayStartChar = Guid.Parse(PLAYSTARTCHAR);
 
-		Guid UID_PlayFinishChar = Guid.Parse("fa89d0ae-b298-4c06-a443-744e78790311");
+		Guid UID_PlayFinishChar = Guid.Parse(PLAYFINCHAR);
 
-		Guid UID_PlayLastResultChar = Guid.Parse("38fa703b-11df-4bb2-add6-120680df7c41");
+		Guid UID_PlayLastResultChar = Guid.Parse(PLAYRETCHAR);
 
 		public Encoding WifiCharEncoding { get; set; } = Encoding.UTF8;
 
