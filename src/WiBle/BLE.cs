@@ -35,7 +35,7 @@ namespace WiBle
 		protected ICharacteristic CH_SensData;
 		protected ICharacteristic CH_PlayMode;
 		protected ICharacteristic CH_PlayFin;
-		protected ICharacteristic CH_PlayID;
+		protected ICharacteristic CH_PlayLastResult;
 		protected ICharacteristic CH_SensDataCount;
 
 		private const string SENSSVC = "91d33353-b234-478d-80ac-6859f7adbfa2";
@@ -130,7 +130,7 @@ namespace WiBle
 			CH_SensDataCount = null;
 			CH_PlayMode = null;
 			CH_PlayFin = null;
-			CH_PlayID = null;
+			CH_PlayLastResult = null;
 
 
 
@@ -155,7 +155,7 @@ namespace WiBle
 			}
 
 			CH_PlayFin = await SV_PLAY.GetCharacteristicAsync(UID_PlayFinishChar);
-			CH_PlayID = await SV_PLAY.GetCharacteristicAsync(UID_PlayLastResultChar);
+			CH_PlayLastResult = await SV_PLAY.GetCharacteristicAsync(UID_PlayLastResultChar);
 			CH_PlayMode = await SV_PLAY.GetCharacteristicAsync(UID_PlayStartChar);
 			CH_SensData = await SV_SENS.GetCharacteristicAsync(UID_SensorDataChar);
 			CH_SensDataCount = await SV_SENS.GetCharacteristicAsync(UID_SensorDataCountChar);
@@ -286,7 +286,7 @@ namespace WiBle
 			await sem.WaitAsync();
 			try
 			{
-				(byte[], int) R = await CH_PlayID.ReadAsync();          // this returns an array of bytes!!!!!!!!!!!
+				(byte[], int) R = await CH_PlayLastResult.ReadAsync();          // this returns an array of bytes!!!!!!!!!!!
 				ss = Helpers.getInt16s(R.Item1);
 				LastCode = R.Item2;
 			}

@@ -342,7 +342,7 @@ namespace WiBle
         }
         private async Task<Int16[]> MPlay_LastResult()
         {
-            var R = await CH_PlayID.ReadAsync();
+            var R = await CH_PlayLastResult.ReadAsync();
             short[] data = Helpers.getInt16s(R.Item1);
             LastCode = R.Item2;
             return data;
