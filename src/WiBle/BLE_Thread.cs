@@ -118,9 +118,9 @@ namespace WiBle
         public TimeSpan waitTime = TimeSpan.FromSeconds(1);
         protected void StartTask()
         {
-            // LongRunning gives the loop its own thread, but syncking is async void, so any
+            // LongRunning gives the loop its own thread, but PollingLoop is async void, so any
             // exception it throws is never seen here.
-            Task.Factory.StartNew(() =>syncking(), TaskCreationOptions.LongRunning);
+            Task.Factory.StartNew(() =>PollingLoop(), TaskCreationOptions.LongRunning);
         }
         protected bool Running = true;
         protected int VPlay_ID = -1;
@@ -148,7 +148,7 @@ namespace WiBle
         /// The outer loop reconnects after a failure; the inner loop polls about once every
         /// waitTime until Running is cleared or errors persist.
         /// </summary>
-        private async void syncking()
+        private async void PollingLoop()
         {
             while(Running)
             {
