@@ -267,7 +267,7 @@ namespace WiBle
 			// The lock is released only after the read completes; it is awaited, so the caller's
 			// thread is not blocked while an earlier read holds it.
 			await sem.WaitAsync();
-			byte[] result = new byte[1] { 1 };
+			byte[] result;
             try
 			{
 				(byte[], int) R = await CH_PlayFin.ReadAsync();

@@ -233,12 +233,11 @@ namespace WiBle
         private int lastMKeepAliveID = -1;
         private async Task<int> MKeepAliveId()
         {
-            byte[] data = new byte[2] { 1, 1 };
             try
             {
                 (byte[],int) R = await CH_PlayMode.ReadAsync();
                 LastCode=R.Item2;
-                data = R.Item1;
+                byte[] data = R.Item1;
                 if (data.Length != 0)
                 {
                     lastMKeepAliveID = 0;
@@ -256,10 +255,9 @@ namespace WiBle
 
         private async Task<int> MPlay_ID()
         {
-            byte[] data = new byte[1] {1 };
             (byte[], int) R = await CH_PlayFin.ReadAsync();
             LastCode = R.Item2;
-            data = R.Item1;
+            byte[] data = R.Item1;
             if(data.Length != 0)
                 return data[0];
             return -1;
@@ -278,14 +276,11 @@ namespace WiBle
             // The reply must hold at least 8 bytes; the second int is returned first, so the
             // caller gets the pair as (start, stop).
             int[] i = Helpers.getInt32s(R.Item1);
-            int a = i[0];
-            int b = i[1];
-            return (b, a);
+            return (i[1], i[0]);
         }
         private async Task MSensDataCountSet(int pos)
         {
-            var data = new byte[1] { 1 };
-            data = Helpers.setInt32s(new int[1] { pos });
+            var data = Helpers.setInt32s(new int[1] { pos });
             await CH_SensData.WriteAsync(data);
         }
 
@@ -303,7 +298,6 @@ namespace WiBle
                 return false;
             List<short> buff = new List<short>();
             short last = -1;
-            DateTime LastRead = DateTime.Now;
             Int16[] data = await MSensData();
             // A repeated leading value means the device has no new record, so reading stops there.
             // Each record needs at least 7 shorts (14 bytes).
