@@ -92,7 +92,7 @@ namespace WiBle
             // The device is found by its advertised name, so this must match exactly what the
             // firmware advertises.
             string[] ids = new string[] { "TackleDevice_1" };
-            int timeout = 30000;
+            int timeout = B.MaxTimeout;
             if (!B.TryScan(ids, timeout))
                 return false;
             // The Wait timeout limits how long this call blocks, even if WaitForReady has not yet
