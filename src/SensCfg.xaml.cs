@@ -64,9 +64,7 @@ public partial class SensCfg : ContentPage
         timer?.Stop();
         timer = null;
 
-        var dispatcher = Dispatcher;
-
-        timer = dispatcher.CreateTimer();
+        timer = Dispatcher.CreateTimer();
         timer.Interval = TimeSpan.FromSeconds(1);
         // Runs once a second on the UI thread, so labels can be set directly.
         timer.Tick += async (s, e) =>
@@ -125,8 +123,7 @@ public partial class SensCfg : ContentPage
             // Green when the adjusted value is above zero, else red.
             Action<int, int, string, Label> act = (x, y, t, L) =>
             {
-                int valuex = 0;
-                if (x > valuex) L.TextColor = Colors.Green;
+                if (x > 0) L.TextColor = Colors.Green;
                 else L.TextColor = Colors.Red;
                 L.Text = x.ToString() + "\t,\t" + y.ToString() + "\t" + t;
             };
