@@ -159,22 +159,16 @@ namespace MimeTor.Pages
 
             return sb.ToString();
         }
-        public async Task<int> SaveLogAsync(ScoreLog NAN)
+        public async Task<int> SaveLogAsync(ScoreLog log)
         {
             WiBle.BLE_Thread B =  WiBle.BLE_Thread.Instance();
             B.ReadRecording = true;
-            var st = DateTime.Now;
-            TimeSpan R = TimeSpan.FromSeconds(0);
             // Polls every 100 ms until the BLE thread clears ReadRecording; there is no timeout,
             // so this waits as long as the recording stays open.
             while (B.ReadRecording)
             {
                 await Task.Delay(100);
-                R =  DateTime.Now - st;
             }
-            // The elapsed time is measured once more after the loop exits, so it also covers the
-            // final delay; the value is not returned.
-            R = DateTime.Now - st;
 
             return 0;
         }
