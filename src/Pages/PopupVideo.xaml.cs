@@ -25,13 +25,13 @@ public partial class PopupVideo : Popup
         impactvalue1.Text = _result.Impactscore.ToString();
         // The comparison is strict, so a score of exactly 70 shows green and 69 shows red.
         if (_result.Wrapupscore < 70)
-            wrapbox.Color = Color.FromRgb(255, 0, 0);
+            wrapbox.Color = Colors.Red;
         else
-            wrapbox.Color = Color.FromRgb(0, 255, 0);
+            wrapbox.Color = Colors.Lime;
         if (_result.Impactscore < 70)
-            impactbox.Color = Color.FromRgb(255, 0, 0);
+            impactbox.Color = Colors.Red;
         else
-            impactbox.Color = Color.FromRgb(0, 255, 0);
+            impactbox.Color = Colors.Lime;
     }
 
     private void Button_Clicked(object sender, EventArgs e)
