@@ -25,7 +25,7 @@ public partial class PlayerScoresPage : ContentPage
     {
         base.OnAppearing();
         // The player is captured once here and used by every tick of this timer.
-        Player itemId = (Player)BindingContext;
+        Player player = (Player)BindingContext;
         timer = Dispatcher.CreateTimer();
         timer.Interval = TimeSpan.FromSeconds(5.0);
         timer.Tick += async delegate
@@ -40,13 +40,13 @@ public partial class PlayerScoresPage : ContentPage
             {
                 return;
             }
-            BLE_Thread bLE = BLE_Thread.Instance();
-            int value = await bLE.Play_ID();
+            BLE_Thread ble = BLE_Thread.Instance();
+            int playid = await ble.Play_ID();
             // Negative IDs are skipped. A result is saved only when the ID passes
             // Play_LastID_CheckAndUpdate.
-            if (value >= 0 && await BLE.Play_LastID_CheckAndUpdate(value))
+            if (playid >= 0 && await BLE.Play_LastID_CheckAndUpdate(playid))
             {
-                short[] PRet = await bLE.Play_LastResult();
+                short[] PRet = await ble.Play_LastResult();
                 if (PRet != null && PRet.Length >= 2)
                 {
                     short wrapvalue = PRet[1];
@@ -58,11 +58,11 @@ public partial class PlayerScoresPage : ContentPage
                     };
                     Scores scores = new Scores();
                     ScoreLog log = new ScoreLog();
-                    scores.studId = itemId.studId;
+                    scores.studId = player.studId;
                     scores.Wrapupscore = wrapvalue;
                     scores.Impactscore = impactvalue;
                     scores.Date = DateTime.Now;
-                    scores.Name = itemId.Name;
+                    scores.Name = player.Name;
                     // Coach is set only when the logged-in user's second flag is true. Otherwise
                     // it keeps its default.
                     if (LoginPage.User.Item2)
@@ -70,7 +70,7 @@ public partial class PlayerScoresPage : ContentPage
                         scores.Coach = LoginPage.User.Item1;
                     }
                     log.Data = PRet;
-                    log.Name = itemId.Name;
+                    log.Name = player.Name;
                     await App.PlayerDB.SaveScoresAsync(scores);
                     await App.PlayerDB.SaveLogAsync(log);
 
@@ -108,7 +108,7 @@ public partial class PlayerScoresPage : ContentPage
         {
             // A non-numeric ID throws here. The exception is caught and only logged.
             int playernameid = Convert.ToInt32(itemId);
-            Player playername = (Player)BindingContext;
+            Player player = (Player)BindingContext;
 
             
 
@@ -127,17 +127,16 @@ public partial class PlayerScoresPage : ContentPage
         // Shared polling is switched off first, so a tick cannot save or show a result while the
         // camera is open.
         await MimeTor.Helpers.Statics.TimerEnabledSet(enable: false);
-        Player playername = (Player)BindingContext;
+        Player player = (Player)BindingContext;
         string unique = DateTime.Now.ToString("-yyyy-MM-dd-T-HH-mm-ss");
-        playerfilename = playername.Name + playername.studId.ToString() + unique + ".mp4";
-        string filename = FileSystem.Current.AppDataDirectory;
-        videofilepath = Path.Combine(filename, playerfilename);
+        playerfilename = player.Name + player.studId.ToString() + unique + ".mp4";
+        videofilepath = Path.Combine(FileSystem.Current.AppDataDirectory, playerfilename);
         timer.Stop();
-        BLE_Thread bLE = BLE_Thread.Instance();
-        int temp = await bLE.Play_ID();
+        BLE_Thread ble = BLE_Thread.Instance();
+        int playid = await ble.Play_ID();
         // A negative ID means the dummy is not connected. Polling is turned back on with a
         // two-second hold-off before returning.
-        if (temp < 0)
+        if (playid < 0)
         {
             await DisplayAlert("Error", "Dummy not connected yet. Check power and retry", "OK");
             Thread.MemoryBarrier();
@@ -148,12 +147,12 @@ public partial class PlayerScoresPage : ContentPage
         }
         if (MediaPicker.Default.IsCaptureSupported)
         {
-            FileResult photo = await MediaPicker.Default.CaptureVideoAsync();
-            if (photo != null)
+            FileResult video = await MediaPicker.Default.CaptureVideoAsync();
+            if (video != null)
             {
-                var localFilePath = System.IO.Path.Combine(FileSystem.AppDataDirectory, photo.FileName);
+                var localFilePath = System.IO.Path.Combine(FileSystem.AppDataDirectory, video.FileName);
 
-                using Stream sourceStream = await photo.OpenReadAsync();
+                using Stream sourceStream = await video.OpenReadAsync();
                 using FileStream localFileStream = File.OpenWrite(localFilePath);
 
                 await sourceStream.CopyToAsync(localFileStream);
@@ -163,7 +162,7 @@ public partial class PlayerScoresPage : ContentPage
 
                 // The stored result is read before its ID goes through the same check the timer
                 // uses. This keeps the ID in line with the result saved here.
-                short[] PRet = await bLE.Play_LastResult();
+                short[] PRet = await ble.Play_LastResult();
                 // A result without both scores is dropped, as the timer drops it, and polling
                 // resumes.
                 if (PRet == null || PRet.Length < 2)
@@ -174,17 +173,17 @@ public partial class PlayerScoresPage : ContentPage
                 }
                 short wrapvalue = PRet[1];
                 short impactvalue = PRet[0];
-                await BLE.Play_LastID_CheckAndUpdate(await bLE.Play_ID());
+                await BLE.Play_LastID_CheckAndUpdate(await ble.Play_ID());
                 Thread.MemoryBarrier();
 
                 Scores scores = new Scores();
-                scores.studId = playername.studId;
+                scores.studId = player.studId;
                 scores.Wrapupscore = wrapvalue;
                 scores.Impactscore = impactvalue;
-                scores.Date = (DateTime.Now);
-                scores.Name = playername.Name;
+                scores.Date = DateTime.Now;
+                scores.Name = player.Name;
                 scores.Videofile = localFilePath;
-                scores.VideoName = photo.FileName;
+                scores.VideoName = video.FileName;
                 if (LoginPage.User.Item2)
                 {
                     scores.Coach = LoginPage.User.Item1;
@@ -229,10 +228,10 @@ public partial class PlayerScoresPage : ContentPage
     }
     async void HistoryView(object sender, EventArgs e)
     {
-        Player playername = (Player)BindingContext;
+        Player player = (Player)BindingContext;
 
         // If the player has no records, an alert is shown and this page is popped as well.
-        if ((await App.PlayerDB.GetScoresAsyncMore(playername.studId)).Count == 0)
+        if ((await App.PlayerDB.GetScoresAsyncMore(player.studId)).Count == 0)
         {
             await DisplayAlert("Error", "This Player doesn't have Any Records", "Ok");
             await Navigation.PopAsync();
@@ -242,7 +241,7 @@ public partial class PlayerScoresPage : ContentPage
         {
             await Navigation.PushAsync(new PlayerHistoryPage
             {
-                BindingContext = playername,
+                BindingContext = player,
             });
         }
     }
