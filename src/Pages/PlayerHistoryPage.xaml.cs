@@ -56,30 +56,30 @@ public partial class PlayerHistoryPage : ContentPage
     async void ViewClickedCommand(object sender, EventArgs e)
     {
         // Each row button inherits its row's Scores item as BindingContext from the item template.
-        Scores bts = (Scores)((Button)sender).BindingContext;
+        Scores score = (Scores)((Button)sender).BindingContext;
 
         PopupResult popupResult = new()
         {
-            ReturnData = bts.Videofile,
-            Impactscore = bts.Impactscore,
-            Wrapupscore = bts.Wrapupscore,
+            ReturnData = score.Videofile,
+            Impactscore = score.Impactscore,
+            Wrapupscore = score.Wrapupscore,
         };
 
-        var result = await this.ShowPopupAsync(new PopupVideo(popupResult));
+        await this.ShowPopupAsync(new PopupVideo(popupResult));
     }
 
 
     async void ShareClickedCommand(object sender, EventArgs e)
     {
-        Scores bt = (Scores)((Button)sender).BindingContext;
+        Scores score = (Scores)((Button)sender).BindingContext;
         
 
        
 
         ShareFileRequest shareRequest = new()
         {
-            Title = Convert.ToString(bt.studId),
-            File = new ShareFile(bt.Videofile)
+            Title = Convert.ToString(score.studId),
+            File = new ShareFile(score.Videofile)
         };
 
         
@@ -96,9 +96,6 @@ public partial class PlayerHistoryPage : ContentPage
 
         // Requerying by the deleted item's studId drops the removed row from the list.
         playerListView.ItemsSource = await App.PlayerDB.GetScoresAsyncMore(item.studId);
-
-        var player = (Player)BindingContext;
-        var dbVideo = await App.PlayerDB.GetScoresAsyncMore(player.studId);
     }
 
     private async void LoadPlayer(string itemId)
@@ -123,8 +120,8 @@ public partial class PlayerHistoryPage : ContentPage
 
     async void OnDelete(object sender, EventArgs e)
     {
-        Scores bt = (Scores)((MenuItem)sender).CommandParameter;
-        await App.PlayerDB.DeleteScoresAsync(bt);
-        playerListView.ItemsSource = await App.PlayerDB.GetScoresAsyncMore(bt.studId);
+        Scores score = (Scores)((MenuItem)sender).CommandParameter;
+        await App.PlayerDB.DeleteScoresAsync(score);
+        playerListView.ItemsSource = await App.PlayerDB.GetScoresAsyncMore(score.studId);
     }
 }
