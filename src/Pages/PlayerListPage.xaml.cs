@@ -116,7 +116,7 @@ namespace MimeTor.Pages
 
 
                 //display a window
-                PopupResult popget = new()
+                PopupResult popupResult = new()
                 {
                     Impactscore = holder[0],
                     Wrapupscore = holder[1]
@@ -135,7 +135,7 @@ namespace MimeTor.Pages
 
                 // The popup is pushed after the log is saved, so the scores are stored even if it
                 // is dismissed at once.
-                await Navigation.PushModalAsync(new PopupScore(popget));
+                await Navigation.PushModalAsync(new PopupScore(popupResult));
 
             };
             
@@ -177,8 +177,7 @@ namespace MimeTor.Pages
             {
                 // Removes the player's scores.
                 List<Scores> score = await App.PlayerDB.GetScoresAsyncMore(player.studId);
-                int indexscore = score.Count;
-                for (int i = 0; i < indexscore; i++)
+                for (int i = 0; i < score.Count; i++)
                 {
                     await App.PlayerDB.DeleteScoresAsync(score[i]);
                 }
