@@ -8,7 +8,7 @@ using static MimeTor.Tests.Ui;
 
 namespace MimeTor.Tests;
 
-// The jobs that run on the simulated TackleDevice_1, through the app's own BLE_Thread.
+// What the app does with the simulated TackleDevice_1, through its own BLE_Thread.
 public class DummyTests
 {
     static TackleDummy Dummy => TackleDummy.Current;
