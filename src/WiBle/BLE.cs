@@ -105,7 +105,6 @@ namespace WiBle
         }
 		public async Task Disconnect(bool OnDisconnect=false)
         {
-			IAdapter A = CrossBluetoothLE.Current.Adapter;
 			// Flags are cleared before the awaited disconnect, so ready() turns false at once.
 			DevConnected = false;
 			CharsSet = false;
@@ -114,7 +113,7 @@ namespace WiBle
 				try
 				{
 
-					await A.DisconnectDeviceAsync(Device);
+					await CrossBluetoothLE.Current.Adapter.DisconnectDeviceAsync(Device);
 				}
                 catch(Exception ce)
                 {
@@ -247,11 +246,10 @@ namespace WiBle
         {
             await ssem.WaitAsync();
             Thread.MemoryBarrier();
-            var T = BLE._Play_LastID;
             bool changed = false;
             // Reports true only when the value differs from the one last stored, and then stores
             // it, so each new ID is reported once.
-            if (T != nextval)
+            if (_Play_LastID != nextval)
             {
                 _Play_LastID = nextval;
                 changed = true;
